@@ -31,7 +31,7 @@ namespace LoggedInGroups
                 var groupPrincipals = UserPrincipal.FindByIdentity(new PrincipalContext(ContextType.Domain, domain), UserPrincipal.Current.SamAccountName)
                     .GetAuthorizationGroups()
                     .Where(p => p.ContextType == ContextType.Domain && p.Guid != null && p is GroupPrincipal)
-                    .Select<Principal, GroupPrincipal>(p => p as GroupPrincipal)
+                    .Select(p => p as GroupPrincipal)
                     .ToArray();
 
                 if (verbose)
